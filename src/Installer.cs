@@ -135,10 +135,11 @@ static class Installer {
         kill.Add(data);
         string cmd = "timeout /t 3 /nobreak >nul";
         foreach (var d in kill) cmd += " & rmdir /s /q \"" + d + "\"";
+        // o aviso vem antes do cmd: os 3 s só contam depois que o usuário o fecha
+        if (!quiet) MessageBox.Show(App.L("O BradeNor foi removido.", "BradeNor was removed.", "BradeNor se quitó de esta computadora."),
+            "BradeNor", MessageBoxButtons.OK, MessageBoxIcon.Information);
         // The cmd runs from the temp folder so its working directory does not lock the folders it
         // deletes. The 3 s wait lets this process exit before rmdir runs.
         try { Process.Start(new ProcessStartInfo("cmd.exe", "/c " + cmd) { CreateNoWindow = true, UseShellExecute = false, WindowStyle = ProcessWindowStyle.Hidden, WorkingDirectory = Path.GetTempPath() }); } catch { }
-        if (!quiet) MessageBox.Show(App.L("O BradeNor foi removido.", "BradeNor was removed.", "BradeNor se quitó de esta computadora."),
-            "BradeNor", MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 }
