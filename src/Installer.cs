@@ -69,7 +69,7 @@ static class Installer {
             k.SetValue("HelpLink", "https://bradenor.example/ajuda");
             k.SetValue("NoModify", 1, RegistryValueKind.DWord);
             k.SetValue("NoRepair", 1, RegistryValueKind.DWord);
-            try { var fi = new FileInfo(exe); k.SetValue("EstimatedSize", (int)(fi.Length / 1024), RegistryValueKind.DWord); } catch { }
+            try { k.SetValue("EstimatedSize", (int)(new FileInfo(exe).Length / 1024), RegistryValueKind.DWord); } catch { }
             // InstallDate is written only once, so reinstalls and updates keep the first install
             // date.
             if (k.GetValue("InstallDate") is null) k.SetValue("InstallDate", DateTime.Now.ToString("yyyyMMdd"));
@@ -130,11 +130,10 @@ static class Installer {
         foreach (var lnk in new[] { StartMenuLink, DesktopLink }) { try { if (File.Exists(lnk)) File.Delete(lnk); } catch { } }
         try { Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false); } catch { }
         // a exe não pode apagar a si própria: delega ao cmd, que espera 3 s e apaga as pastas
-        var kill = new System.Collections.Generic.List<string> { App.InstallDir };
-        var data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BradeNor");
-        kill.Add(data);
+        var folders = new System.Collections.Generic.List<string> { App.InstallDir };
+        folders.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BradeNor"));
         string cmd = "timeout /t 3 /nobreak >nul";
-        foreach (var d in kill) cmd += " & rmdir /s /q \"" + d + "\"";
+        foreach (var d in folders) cmd += " & rmdir /s /q \"" + d + "\"";
         // o aviso vem antes do cmd: os 3 s só contam depois que o usuário o fecha
         if (!quiet) MessageBox.Show(App.L("O BradeNor foi removido.", "BradeNor was removed.", "BradeNor se quitó de esta computadora."),
             "BradeNor", MessageBoxButtons.OK, MessageBoxIcon.Information);
