@@ -2,10 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
-using Microsoft.Win32;
 
 namespace BradeNor;
 
@@ -35,8 +33,7 @@ static class App {
             int plus = info.IndexOf('+');
             if (plus >= 0) info = info.Substring(0, plus);
             if (!string.IsNullOrEmpty(info)) return info;
-            var ver = asm.GetName().Version;
-            return ver?.ToString(3) ?? "0.0.0";
+            return asm.GetName().Version?.ToString(3) ?? "0.0.0";
         }
     }
     /// <summary>4º campo da versão: o versionCode.</summary>
