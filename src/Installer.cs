@@ -130,8 +130,7 @@ static class Installer {
         foreach (var lnk in new[] { StartMenuLink, DesktopLink }) { try { if (File.Exists(lnk)) File.Delete(lnk); } catch { } }
         try { Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false); } catch { }
         // a exe não pode apagar a si própria: delega ao cmd, que espera 3 s e apaga as pastas
-        var folders = new System.Collections.Generic.List<string> { App.InstallDir };
-        folders.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BradeNor"));
+        var folders = new System.Collections.Generic.List<string> { App.InstallDir, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BradeNor") };
         string cmd = "timeout /t 3 /nobreak >nul";
         foreach (var d in folders) cmd += " & rmdir /s /q \"" + d + "\"";
         // o aviso vem antes do cmd: os 3 s só contam depois que o usuário o fecha
